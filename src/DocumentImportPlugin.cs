@@ -306,9 +306,9 @@ namespace Brarovo.Integration.Document
                 File.Move(processedFilePath, duplicateFilePath);
             }
 
-            // fileName may be a full path from the loader. Path.Combine returns the second part
-            // unchanged when it is rooted, so this works both for full paths and for bare names.
-            File.Move(Path.Combine(pluginSettings.ImportPath, fileName), processedFilePath);
+            // fileName may be a full path, a path relative to the import folder's parent or a bare
+            // name; the file always sits in the import folder, so its name is enough.
+            File.Move(Path.Combine(pluginSettings.ImportPath, file.Name), processedFilePath);
         }
 
         /// <summary>

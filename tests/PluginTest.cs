@@ -24,9 +24,10 @@ namespace Brarovo.Integration.Document.Tests
         protected const string OutgoingHeader = "number;date;customercode;productcode;amount;sum";
 
         /// <summary>
-        /// Temporary folder holding the import folder.
+        /// Temporary folder holding the import folder, relative to the working folder as in the
+        /// example's settings.
         /// </summary>
-        protected readonly string Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        protected readonly string Folder = Guid.NewGuid().ToString("N");
 
         /// <summary>
         /// The plug-in under test.
