@@ -38,6 +38,12 @@ namespace Brarovo.Integration.Document
         /// </summary>
         private FileSystemWatcher importFolderWatcher;
 
+        /// <summary>
+        /// Lets only one pass run at a time, so the watcher and the periodic scan do not import
+        /// and move the same file twice.
+        /// </summary>
+        private readonly object importLock = new object();
+
         public override string DisplayName
         {
             get
@@ -121,6 +127,8 @@ namespace Brarovo.Integration.Document
             if (importFolderWatcher != null)
             {
                 importFolderWatcher.EnableRaisingEvents = false;
+                importFolderWatcher.Created -= ImportFolderWatcherCreated;
+                importFolderWatcher.Dispose();
                 importFolderWatcher = null;
             }
         }
@@ -146,46 +154,50 @@ namespace Brarovo.Integration.Document
         /// delete is sent before documents from files of the other masks. An empty mask turns that
         /// kind off. A file that matches more than one mask is loaded by each of them. Any
         /// exception that escapes, such as a load failure, stops the rest of this run and sends one
-        /// notification for the whole run.
+        /// notification for the whole run. Runs wait for each other, so a file that an earlier run
+        /// moved away is no longer found.
         /// </summary>
         private void LoadAndImportDocuments(string fileName)
         {
-            try
+            lock (importLock)
             {
-                if (!string.IsNullOrEmpty(pluginSettings.OutgoingInvoiceOperationMask))
+                try
                 {
-                    LoadAndImport<ExternalDocument>(
-                                  fileName,
-                                  pluginSettings.OutgoingInvoiceOperationMask,
-                                  LoadOutgoingInvoiceOperations,
-                                  null,
-                                  TryProcessDocumentOperations);
-                }
+                    if (!string.IsNullOrEmpty(pluginSettings.OutgoingInvoiceOperationMask))
+                    {
+                        LoadAndImport<ExternalDocument>(
+                                      fileName,
+                                      pluginSettings.OutgoingInvoiceOperationMask,
+                                      LoadOutgoingInvoiceOperations,
+                                      null,
+                                      TryProcessDocumentOperations);
+                    }
 
-                if (!string.IsNullOrEmpty(pluginSettings.OutgoingInvoicesMask))
+                    if (!string.IsNullOrEmpty(pluginSettings.OutgoingInvoicesMask))
+                    {
+                        LoadAndImport<ExternalOutgoingInvoice>(
+                                      fileName,
+                                      pluginSettings.OutgoingInvoicesMask,
+                                      DocumentLoader.LoadOutgoingInvoices,
+                                      ImportDocumentHelper.InitDocumentsBeforImport,
+                                      TryImportDocuments);
+                    }
+
+
+                    if (!string.IsNullOrEmpty(pluginSettings.IncomingInvoicesMask))
+                    {
+                        LoadAndImport<ExternalInvoice>(
+                                      fileName,
+                                      pluginSettings.IncomingInvoicesMask,
+                                      DocumentLoader.LoadIncomingInvoices,
+                                      ImportDocumentHelper.InitDocumentsBeforImport,
+                                      TryImportDocuments);
+                    }
+                }
+                catch (Exception ex)
                 {
-                    LoadAndImport<ExternalOutgoingInvoice>(
-                                  fileName,
-                                  pluginSettings.OutgoingInvoicesMask,
-                                  DocumentLoader.LoadOutgoingInvoices,
-                                  ImportDocumentHelper.InitDocumentsBeforImport,
-                                  TryImportDocuments);
+                    IntegrationNotificationHelper.SendClientNotification(pluginSettings, ProblemSeverity.ERROR, true, "Произошла ошибка при импорте документов", "LoadAndImportDocuments " + fileName, ex);
                 }
-
-
-                if (!string.IsNullOrEmpty(pluginSettings.IncomingInvoicesMask))
-                {
-                    LoadAndImport<ExternalInvoice>(
-                                  fileName,
-                                  pluginSettings.IncomingInvoicesMask,
-                                  DocumentLoader.LoadIncomingInvoices,
-                                  ImportDocumentHelper.InitDocumentsBeforImport,
-                                  TryImportDocuments);
-                }
-            }
-            catch (Exception ex)
-            {
-                IntegrationNotificationHelper.SendClientNotification(pluginSettings, ProblemSeverity.ERROR, true, "Произошла ошибка при импорте документов", "LoadAndImportDocuments " + fileName, ex);
             }
         }
 

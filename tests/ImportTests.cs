@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Brarovo.Data;
 using Brarovo.IntegrationPlugin;
 using Xunit;
@@ -46,6 +47,37 @@ namespace Brarovo.Integration.Document.Tests
             File.Move(outside, Path.Combine(ImportPath, "out-w.csv"));
 
             WaitUntil(() => File.Exists(Path.Combine(ImportPath, "Processed", "out-w.csv")) && Stored(ExternalDocumentType.OUTGOING_INVOICE, "W-1") != null);
+        }
+
+        [Fact]
+        public void FilesMovedInDuringAScanAreImportedOnce()
+        {
+            // Incoming invoices arrive while the start scan imports outgoing ones, so the scan
+            // lists some that the watcher is importing at the same time.
+            for (int i = 0; i < 100; i++)
+            {
+                Write("out-s" + i + ".csv", OutgoingHeader, "S-" + i + ";2026-12-01;CU1;P1;1;1");
+            }
+            bool started = false;
+            var mover = new Thread(() =>
+            {
+                for (int i = 0; i < 2000 && !Volatile.Read(ref started); i++)
+                {
+                    string outside = Path.Combine(Folder, "in-m" + i + ".csv");
+                    File.WriteAllLines(outside, new[] { "number;date;suppliercode;productcode;amount;sum", "M-" + i + ";2026-12-01;SU1;P1;1;1" });
+                    File.Move(outside, Path.Combine(ImportPath, "in-m" + i + ".csv"));
+                }
+            });
+            mover.Start();
+
+            Plugin.Start(1);
+            Volatile.Write(ref started, true);
+            mover.Join();
+
+            WaitUntil(() => Directory.GetFiles(ImportPath).Length == 0);
+            Thread.Sleep(500);
+            Assert.Empty(IntegrationNotificationHelper.Notifications);
+            Assert.Empty(Directory.GetFiles(Path.Combine(ImportPath, "Processed", "Duplicated")));
         }
 
         [Fact]
