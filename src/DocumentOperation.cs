@@ -30,7 +30,7 @@ namespace Brarovo.Integration.Document
         /// <summary>
         /// Идентификатор операции
         /// </summary>
-        public string Operetion { get; set; }
+        public string Operation { get; set; }
 
         /// <summary>
         /// Номер документа
@@ -45,6 +45,6 @@ namespace Brarovo.Integration.Document
         /// <summary>
         /// Является ли операция операцией удалением документа
         /// </summary>
-        public bool IsToDelete { get { return Operetion.ToLowerInvariant() == OperationDeleteDocument; } }
+        public bool IsToDelete { get { return Operation.ToLowerInvariant() == OperationDeleteDocument; } }
     }
 }

@@ -44,7 +44,7 @@ namespace Brarovo.Integration.Document
                         // fields than the header throws IndexOutOfRangeException, which stops the
                         // whole load.
                         var values = lines[i].Split(';');
-                        var document = new DocumentOperation { DocumentNumber = values[indexParameters], Operetion = values[indexOper], CustomerCode = indexCodeCustomer >= 0 ? values[indexCodeCustomer] : null };
+                        var document = new DocumentOperation { DocumentNumber = values[indexParameters], Operation = values[indexOper], CustomerCode = indexCodeCustomer >= 0 ? values[indexCodeCustomer] : null };
 
                         List<DocumentOperation> operations;
                         // Files are keyed by full path, and a file appears only once it has at
