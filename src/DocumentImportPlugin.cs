@@ -339,13 +339,12 @@ namespace Brarovo.Integration.Document
             var operations = OperationLoader.Load(path, fileMask);
             foreach (var operation in operations)
             {
-                System.Collections.Generic.List<ExternalDocument> externalDocuments = new List<ExternalDocument>();
+                List<ExternalDocument> externalDocuments = new List<ExternalDocument>();
                 // A file is added even when it yields no rows, so it is still moved to Processed.
                 sales.Add(operation.Key, externalDocuments);
                 externalDocuments.AddRange(
                     operation.Value.Select(
-                        operation1 => new ExternalOutgoingInvoice { Type = ExternalDocumentType.OUTGOING_INVOICE, Number = operation1.DocumentNumber, CustomerCode = operation1.CustomerCode, Deleted = operation1.IsToDelete })
-                                                .Cast<ExternalDocument>());
+                        documentOperation => new ExternalOutgoingInvoice { Type = ExternalDocumentType.OUTGOING_INVOICE, Number = documentOperation.DocumentNumber, CustomerCode = documentOperation.CustomerCode, Deleted = documentOperation.IsToDelete }));
             }
 
             return sales;
