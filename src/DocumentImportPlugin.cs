@@ -334,20 +334,20 @@ namespace Brarovo.Integration.Document
             // Each operation row becomes an outgoing invoice that carries only its number,
             // customer code and delete flag. The service gets these through UpdateDocumentsStatus,
             // not the full import.
-            var sales = new Dictionary<string, List<ExternalDocument>>();
+            var documentsByFile = new Dictionary<string, List<ExternalDocument>>();
 
-            var operations = OperationLoader.Load(path, fileMask);
-            foreach (var operation in operations)
+            var operationsByFile = OperationLoader.Load(path, fileMask);
+            foreach (var file in operationsByFile)
             {
                 List<ExternalDocument> externalDocuments = new List<ExternalDocument>();
                 // A file is added even when it yields no rows, so it is still moved to Processed.
-                sales.Add(operation.Key, externalDocuments);
+                documentsByFile.Add(file.Key, externalDocuments);
                 externalDocuments.AddRange(
-                    operation.Value.Select(
+                    file.Value.Select(
                         documentOperation => new ExternalOutgoingInvoice { Type = ExternalDocumentType.OUTGOING_INVOICE, Number = documentOperation.DocumentNumber, CustomerCode = documentOperation.CustomerCode, Deleted = documentOperation.IsToDelete }));
             }
 
-            return sales;
+            return documentsByFile;
         }
 
 

@@ -17,10 +17,10 @@ namespace Brarovo.Integration.Document
         /// <returns>Словарь с ключом по имени файла и значением - списком загруженных операций</returns>
         public static Dictionary<string, List<DocumentOperation>> Load(string path, string fileMask)
         {
-            var sales = new Dictionary<string, List<DocumentOperation>>();
+            var operationsByFile = new Dictionary<string, List<DocumentOperation>>();
             // A null mask falls back to every .csv file in the folder.
-            var csvPath = Directory.GetFiles(path, fileMask ?? "*.csv");
-            foreach (string item in csvPath)
+            var csvPaths = Directory.GetFiles(path, fileMask ?? "*.csv");
+            foreach (string item in csvPaths)
             {
                 // The first line is the header; a file with no data rows is skipped and is not
                 // returned at all.
@@ -49,10 +49,10 @@ namespace Brarovo.Integration.Document
                         List<DocumentOperation> operations;
                         // Files are keyed by full path, and a file appears only once it has at
                         // least one row.
-                        if (!sales.TryGetValue(item, out operations))
+                        if (!operationsByFile.TryGetValue(item, out operations))
                         {
                             operations = new List<DocumentOperation>();
-                            sales.Add(item, operations);
+                            operationsByFile.Add(item, operations);
                         }
 
                         operations.Add(document);
@@ -60,7 +60,7 @@ namespace Brarovo.Integration.Document
                 }
             }
 
-            return sales;
+            return operationsByFile;
         }
     }
 }
